@@ -10,7 +10,6 @@ using System.Net.Mail;
 
 using Aspose.Email.Storage.Pst;
 using Aspose.Email.Mapi;
-using NReco.PdfGenerator;
 using System.Text.RegularExpressions;
 using System.Text;
 using System.Globalization;

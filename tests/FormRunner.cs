@@ -1,0 +1,121 @@
+using System;
+using System.Collections.Generic;
+using System.IO;
+using System.Linq;
+using System.Reflection;
+using System.Threading;
+using System.Windows.Forms;
+using System.Xml.Linq;
+using Xunit;
+
+[assembly: CollectionBehavior(DisableTestParallelization = true)]
+
+namespace PstMailboxConverter.Tests
+{
+    /// <summary>
+    /// Drives an export form as a user does, and writes the mailboxes that the tests read.
+    /// </summary>
+    public static class FormRunner
+    {
+        /// <summary>
+        /// Sets the output folder as Browse does, clicks Convert Now, pumps messages until the
+        /// worker ends and returns the texts of the message boxes shown, each closed with OK.
+        /// </summary>
+        public static List<string> Convert(Form form, string outputFolder)
+        {
+            form.Show();
+            SetOutput(form, outputFolder);
+            List<string> messages = new List<string>();
+            using (System.Windows.Forms.Timer answer = AnswerMessageBoxes(messages, "OK"))
+            {
+                Field<Button>(form, "btnConvert").PerformClick();
+                PumpUntil(() => Field<Thread>(form, "TH") == null || !Field<Thread>(form, "TH").IsAlive);
+            }
+            return messages;
+        }
+
+        public static void SetOutput(Form form, string outputFolder)
+        {
+            Field<TextBox>(form, "txtOutput").Text = outputFolder;
+            SetField(form, "OutputLocationLogs", outputFolder);
+            SetField(form, "OutputLocation", outputFolder);
+        }
+
+        /// <summary>
+        /// While the caller pumps messages, records the text of each message box that opens and
+        /// clicks its button with the given text.
+        /// </summary>
+        public static System.Windows.Forms.Timer AnswerMessageBoxes(List<string> messages, string button)
+        {
+            System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 20 };
+            timer.Tick += delegate
+            {
+                foreach (Form box in Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name == "MessageBoxForm" && x.Visible).ToList())
+                {
+                    messages.Add(Field<string>(box, "msgbox_text"));
+                    box.Controls.OfType<Button>().First(x => x.Text.Replace("&", string.Empty) == button).PerformClick();
+                }
+            };
+            timer.Start();
+            return timer;
+        }
+
+        public static void PumpUntil(Func<bool> done)
+        {
+            while (!done())
+            {
+                Application.DoEvents();
+                Thread.Sleep(5);
+            }
+            Application.DoEvents();
+        }
+
+        public static T Field<T>(object owner, string name)
+        {
+            return (T)owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).GetValue(owner);
+        }
+
+        public static void SetField(object owner, string name, object value)
+        {
+            owner.GetType().GetField(name, BindingFlags.Instance | BindingFlags.NonPublic).SetValue(owner, value);
+        }
+
+        public static string NewFolder()
+        {
+            string folder = Path.Combine(Path.GetTempPath(), "pmc" + Guid.NewGuid().ToString("N").Substring(0, 8));
+            Directory.CreateDirectory(folder);
+            return folder;
+        }
+
+        /// <summary>
+        /// Writes a mailbox in the stand-in's XML form, with a root folder named Root.
+        /// </summary>
+        public static string WriteMailbox(string folder, string name, params XElement[] folders)
+        {
+            string path = Path.Combine(folder, name);
+            new XElement("mailbox", new XAttribute("DisplayName", "Root"), new XAttribute("ContainerClass", string.Empty), folders).Save(path);
+            return path;
+        }
+
+        public static XElement Folder(string name, string containerClass, params object[] content)
+        {
+            return new XElement("folder", new XAttribute("DisplayName", name), new XAttribute("ContainerClass", containerClass), content);
+        }
+
+        /// <summary>
+        /// A message of that class; properties come as name, value pairs.
+        /// </summary>
+        public static XElement Message(string messageClass, params string[] properties)
+        {
+            XElement message = new XElement("message", new XAttribute("MessageClass", messageClass));
+            for (int i = 0; i < properties.Length; i += 2)
+                message.Add(new XElement(properties[i], properties[i + 1]));
+            return message;
+        }
+
+        public static string[] Files(string folder, string pattern)
+        {
+            return Directory.GetFiles(folder, pattern, SearchOption.AllDirectories).Select(x => x.Substring(folder.Length + 1)).OrderBy(x => x).ToArray();
+        }
+    }
+}
