@@ -1850,7 +1850,7 @@ namespace PstMailboxConverter
             }
             else if (Program.outFileType == Program.outFileTypeEnum.msg.ToString())
             {
-                lblText.Text = "All the contacts which are in PST file will get converted into MSG File Format.";
+                lblText.Text = "All the calendar items which are in PST file will get converted into MSG File Format.";
                 lblText.Text = lblText.Text + Environment.NewLine + "and MSG files will get converted accordingly.";
             }
         }
