@@ -161,16 +161,16 @@ namespace Aspose.Email.Mapi
                 contact.MiddleName = name.MiddleName;
                 contact.SurName = name.Surname;
                 contact.NickName = name.Nickname;
-                contact.CompanyMain.Name = ProfessionalInfo.CompanyName;
+                contact.CompanyMain = new MsgKit.ContactCompanyMain { Name = ProfessionalInfo.CompanyName };
                 contact.DepartmentName = ProfessionalInfo.DepartmentName;
                 contact.Title = ProfessionalInfo.Title;
                 contact.OfficeTelephoneNumber = Telephones.BusinessTelephoneNumber;
                 contact.PrimaryTelephoneNumber = Telephones.PrimaryTelephoneNumber;
+                contact.BodyText = PersonalInfo.Notes;
+                contact.Home = CopyAddress(PhysicalAddresses.HomeAddress, new MsgKit.ContactHome());
+                contact.Business = CopyAddress(PhysicalAddresses.WorkAddress, new MsgKit.ContactBusiness());
                 contact.Business.FaxNumber = ElectronicAddresses.BusinessFax.FaxNumber;
                 contact.Business.HomePage = PersonalInfo.BusinessHomePage;
-                contact.BodyText = PersonalInfo.Notes;
-                CopyAddress(PhysicalAddresses.HomeAddress, contact.Home);
-                CopyAddress(PhysicalAddresses.WorkAddress, contact.Business);
                 if (ElectronicAddresses.Email1.EmailAddress != null)
                     contact.Email1 = new MsgKit.Address(ElectronicAddresses.Email1.EmailAddress, name.DisplayName ?? string.Empty);
                 if (ElectronicAddresses.Email2.EmailAddress != null)
@@ -181,7 +181,7 @@ namespace Aspose.Email.Mapi
             }
         }
 
-        static void CopyAddress(ContactAddress from, MsgKit.ContactOther to)
+        static T CopyAddress<T>(ContactAddress from, T to) where T : MsgKit.ContactOther
         {
             to.Address = from.Address;
             to.Street = from.Street;
@@ -189,6 +189,7 @@ namespace Aspose.Email.Mapi
             to.State = from.StateOrProvince;
             to.PostalCode = from.PostalCode;
             to.Country = from.Country;
+            return to;
         }
     }
 
