@@ -75,9 +75,10 @@ namespace PstMailboxConverter
         int temp_incr = 0;
         private void btnConvert_Click(object sender, EventArgs e)
         {
-            // The checkbox value is captured when Convert is clicked, so changes during a run have
-            // no effect on this field.
+            // The checkbox value is captured when Convert is clicked and handed to
+            // Program.ignoreEmpty, which CrawlFolders reads, so changes during a run have no effect.
             isIgnoreEmpty = chkIgnoreEmpty.Checked;
+            Program.ignoreEmpty = isIgnoreEmpty;
 
             temp_incr = 0;
             if (txtOutput.Text.Trim() == string.Empty)
