@@ -287,13 +287,14 @@ namespace PstMailboxConverter
             this.btnResume.FlatStyle = FlatStyle.Flat;
             this.btnResume.Image = (Image)resources.GetObject("btnResume.Image");
             this.btnResume.ImageAlign = ContentAlignment.MiddleLeft;
-            this.btnResume.Location = new Point(925, 470);
+            this.btnResume.Location = new Point(10, 5);
             this.btnResume.Name = "btnResume";
             this.btnResume.Size = new Size(115, 36);
             this.btnResume.TabIndex = 100;
             this.btnResume.Text = "Resume";
             this.btnResume.UseVisualStyleBackColor = false;
             this.btnResume.Visible = false;
+            this.btnResume.Click += new EventHandler(this.btnResume_Click);
             // 
             // lblText
             // 
@@ -323,6 +324,7 @@ namespace PstMailboxConverter
             this.pnlBottomControls.BackgroundImage = (Image)resources.GetObject("pnlBottomControls.BackgroundImage");
             this.pnlBottomControls.BackgroundImageLayout = ImageLayout.Stretch;
             this.pnlBottomControls.Controls.Add(this.btnPause);
+            this.pnlBottomControls.Controls.Add(this.btnResume);
             this.pnlBottomControls.Controls.Add(this.btnStop);
             this.pnlBottomControls.Controls.Add(this.btnConvert);
             this.pnlBottomControls.Location = new Point(-3, 292);
@@ -379,7 +381,6 @@ namespace PstMailboxConverter
             this.Controls.Add(this.button1);
             this.Controls.Add(this.pnlBottomControls);
             this.Controls.Add(this.panel2);
-            this.Controls.Add(this.btnResume);
             this.Controls.Add(this.pbMarquee);
             this.Controls.Add(this.txtFolder);
             this.Controls.Add(this.btnBrowseOutput);
@@ -1824,12 +1825,13 @@ namespace PstMailboxConverter
         {
             try
             {
-                // Suspend halts the worker wherever it is. Nothing in this form resumes it, and
-                // the Pause button hides itself.
+                // Suspend halts the worker wherever it is. The Pause button hides itself, and
+                // Resume shows in its place.
                 TH.Suspend();
                 pbMarquee.Visible = false;
                 pbBlocks.Visible = true;
                 btnPause.Visible = false;
+                btnResume.Visible = true;
             }
             catch
             { }
@@ -1837,6 +1839,18 @@ namespace PstMailboxConverter
 
         private void btnResume_Click(object sender, EventArgs e)
         {
+            try
+            {
+                // Resume lets the suspended worker go on. The Resume button hides itself, and Pause
+                // shows again.
+                TH.Resume();
+                pbMarquee.Visible = true;
+                pbBlocks.Visible = false;
+                btnResume.Visible = false;
+                btnPause.Visible = true;
+            }
+            catch
+            { }
         }
 
         private void EmlExport_Load(object sender, EventArgs e)

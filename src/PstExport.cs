@@ -421,11 +421,31 @@ namespace PstMailboxConverter
         {
             try
             {
-                // Pause hides its own button and swaps the marquee bar for the block bar.
+                // Pause hides its own button, shows Resume in its place and swaps the marquee bar
+                // for the block bar.
                 TH.Suspend();
                 pbMarquee.Visible = false;
                 pbBlocks.Visible = true;
                 this.btnPause.Visible = false;
+                this.btnResume.Visible = true;
+            }
+            catch
+            {
+
+            }
+        }
+
+        private void btnResume_Click(object sender, EventArgs e)
+        {
+            try
+            {
+                // Resume lets the suspended worker go on, hides its own button, brings Pause back
+                // and swaps the block bar for the marquee bar.
+                TH.Resume();
+                pbMarquee.Visible = true;
+                pbBlocks.Visible = false;
+                this.btnResume.Visible = false;
+                this.btnPause.Visible = true;
             }
             catch
             {
@@ -1065,13 +1085,14 @@ namespace PstMailboxConverter
             this.btnResume.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btnResume.Image = ((System.Drawing.Image)(resources.GetObject("btnResume.Image")));
             this.btnResume.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
-            this.btnResume.Location = new System.Drawing.Point(925, 470);
+            this.btnResume.Location = new System.Drawing.Point(22, 8);
             this.btnResume.Name = "btnResume";
             this.btnResume.Size = new System.Drawing.Size(115, 36);
             this.btnResume.TabIndex = 100;
             this.btnResume.Text = "Resume";
             this.btnResume.UseVisualStyleBackColor = false;
             this.btnResume.Visible = false;
+            this.btnResume.Click += new System.EventHandler(this.btnResume_Click);
             // 
             // panel4
             // 
@@ -1087,6 +1108,7 @@ namespace PstMailboxConverter
             this.pnlBottomControls.BackgroundImage = ((System.Drawing.Image)(resources.GetObject("pnlBottomControls.BackgroundImage")));
             this.pnlBottomControls.Controls.Add(this.btnConvert);
             this.pnlBottomControls.Controls.Add(this.btnPause);
+            this.pnlBottomControls.Controls.Add(this.btnResume);
             this.pnlBottomControls.Controls.Add(this.btnStop);
             this.pnlBottomControls.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.pnlBottomControls.Location = new System.Drawing.Point(0, 301);
@@ -1120,7 +1142,6 @@ namespace PstMailboxConverter
             this.Controls.Add(this.chkIgnoreEmpty);
             this.Controls.Add(this.pnlBottomControls);
             this.Controls.Add(this.panel4);
-            this.Controls.Add(this.btnResume);
             this.Controls.Add(this.pbMarquee);
             this.Controls.Add(this.txtFolder);
             this.Controls.Add(this.btnBrowseOutput);

@@ -282,13 +282,14 @@ namespace PstMailboxConverter
             this.btnResume.FlatStyle = System.Windows.Forms.FlatStyle.Flat;
             this.btnResume.Image = ((System.Drawing.Image)(resources.GetObject("btnResume.Image")));
             this.btnResume.ImageAlign = System.Drawing.ContentAlignment.MiddleLeft;
-            this.btnResume.Location = new System.Drawing.Point(925, 470);
+            this.btnResume.Location = new System.Drawing.Point(43, 7);
             this.btnResume.Name = "btnResume";
             this.btnResume.Size = new System.Drawing.Size(115, 36);
             this.btnResume.TabIndex = 100;
             this.btnResume.Text = "Resume";
             this.btnResume.UseVisualStyleBackColor = false;
             this.btnResume.Visible = false;
+            this.btnResume.Click += new System.EventHandler(this.btnResume_Click);
             // 
             // lblText
             // 
@@ -317,6 +318,7 @@ namespace PstMailboxConverter
             this.pnlBottomControls.Controls.Add(this.btnConvert);
             this.pnlBottomControls.Controls.Add(this.btnStop);
             this.pnlBottomControls.Controls.Add(this.btnPause);
+            this.pnlBottomControls.Controls.Add(this.btnResume);
             this.pnlBottomControls.Dock = System.Windows.Forms.DockStyle.Bottom;
             this.pnlBottomControls.Location = new System.Drawing.Point(0, 351);
             this.pnlBottomControls.Name = "pnlBottomControls";
@@ -434,7 +436,6 @@ namespace PstMailboxConverter
             this.Controls.Add(this.pnlVCF);
             this.Controls.Add(this.panel4);
             this.Controls.Add(this.lblText);
-            this.Controls.Add(this.btnResume);
             this.Controls.Add(this.txtFolder);
             this.Controls.Add(this.btnBrowseOutput);
             this.Controls.Add(this.txtOutput);
@@ -1911,11 +1912,12 @@ namespace PstMailboxConverter
             try
             {
                 // The worker is frozen wherever it happens to be. Pause hides its own button, and
-                // no code path shows it again.
+                // Resume shows in its place.
                 TH.Suspend();
                 pbMarquee.Visible = false;
                 pbBlocks.Visible = true;
                 btnPause.Visible = false;
+                btnResume.Visible = true;
             }
             catch
             {
@@ -1924,7 +1926,19 @@ namespace PstMailboxConverter
 
         private void btnResume_Click(object sender, System.EventArgs e)
         {
-
+            try
+            {
+                // The frozen worker goes on from where it stopped. Resume hides its own button,
+                // and Pause shows again.
+                TH.Resume();
+                pbMarquee.Visible = true;
+                pbBlocks.Visible = false;
+                btnResume.Visible = false;
+                btnPause.Visible = true;
+            }
+            catch
+            {
+            }
         }
 
         private void EmlExport_Load(object sender, EventArgs e)

@@ -43,15 +43,16 @@ namespace PstMailboxConverter.Tests
 
         /// <summary>
         /// While the caller pumps messages, records the text of each message box that opens and
-        /// clicks its button with the given text.
+        /// clicks its button with the next of the given texts; the last one answers the rest.
         /// </summary>
-        public static System.Windows.Forms.Timer AnswerMessageBoxes(List<string> messages, string button)
+        public static System.Windows.Forms.Timer AnswerMessageBoxes(List<string> messages, params string[] buttons)
         {
             System.Windows.Forms.Timer timer = new System.Windows.Forms.Timer { Interval = 20 };
             timer.Tick += delegate
             {
                 foreach (Form box in Application.OpenForms.Cast<Form>().Where(x => x.GetType().Name == "MessageBoxForm" && x.Visible).ToList())
                 {
+                    string button = buttons[Math.Min(messages.Count, buttons.Length - 1)];
                     messages.Add(Field<string>(box, "msgbox_text"));
                     box.Controls.OfType<Button>().First(x => x.Text.Replace("&", string.Empty) == button).PerformClick();
                 }
@@ -60,10 +61,16 @@ namespace PstMailboxConverter.Tests
             return timer;
         }
 
+        /// <summary>
+        /// Pumps messages until done; a run that never gets there fails the test after a minute.
+        /// </summary>
         public static void PumpUntil(Func<bool> done)
         {
+            System.Diagnostics.Stopwatch watch = System.Diagnostics.Stopwatch.StartNew();
             while (!done())
             {
+                if (watch.Elapsed > TimeSpan.FromMinutes(1))
+                    throw new TimeoutException("The form never got there.");
                 Application.DoEvents();
                 Thread.Sleep(5);
             }
