@@ -3,6 +3,7 @@ using System.Collections.Generic;
 using System.IO;
 using System.Linq;
 using System.Reflection;
+using System.Text;
 using System.Threading;
 using System.Windows.Forms;
 using System.Xml.Linq;
@@ -118,6 +119,16 @@ namespace PstMailboxConverter.Tests
             for (int i = 0; i < properties.Length; i += 2)
                 message.Add(new XElement(properties[i], properties[i + 1]));
             return message;
+        }
+
+        /// <summary>
+        /// The text of an Outlook .msg file, a compound file whose strings are UTF-16.
+        /// </summary>
+        public static string MsgText(string path)
+        {
+            byte[] msg = File.ReadAllBytes(path);
+            Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, msg.Take(4));
+            return Encoding.Unicode.GetString(msg) + Encoding.Unicode.GetString(msg, 1, msg.Length - 1);
         }
 
         public static string[] Files(string folder, string pattern)

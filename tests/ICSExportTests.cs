@@ -1,7 +1,6 @@
 using System.Collections.Generic;
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 using Xunit;
 using static PstMailboxConverter.Tests.FormRunner;
@@ -69,9 +68,7 @@ namespace PstMailboxConverter.Tests
             }
 
             Assert.Equal(new[] { "mailpst/Calendar/Team meeting_1.msg" }, Files(output, "*.msg"));
-            byte[] msg = File.ReadAllBytes(Path.Combine(output, "mailpst/Calendar/Team meeting_1.msg"));
-            Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, msg.Take(4));
-            string text = Encoding.Unicode.GetString(msg) + Encoding.Unicode.GetString(msg, 1, msg.Length - 1);
+            string text = MsgText(Path.Combine(output, "mailpst/Calendar/Team meeting_1.msg"));
             Assert.Contains("IPM.Note", text);
             Assert.Contains("Team meeting", text);
             Assert.Contains("Bring the plan", text);

@@ -1,6 +1,5 @@
 using System.IO;
 using System.Linq;
-using System.Text;
 using System.Windows.Forms;
 using System.Xml.Linq;
 using Xunit;
@@ -81,9 +80,7 @@ namespace PstMailboxConverter.Tests
             Run("msg", output, Contacts(Ann, Team, Bob));
 
             Assert.Equal(new[] { "mailpst/Contacts/Ann Lee_1.msg", "mailpst/Contacts/Bob Stone_2.msg" }, Files(output, "*.msg"));
-            byte[] msg = File.ReadAllBytes(Path.Combine(output, "mailpst/Contacts/Ann Lee_1.msg"));
-            Assert.Equal(new byte[] { 0xD0, 0xCF, 0x11, 0xE0 }, msg.Take(4));
-            string text = Encoding.Unicode.GetString(msg) + Encoding.Unicode.GetString(msg, 1, msg.Length - 1);
+            string text = MsgText(Path.Combine(output, "mailpst/Contacts/Ann Lee_1.msg"));
             Assert.Contains("IPM.Contact", text);
             Assert.Contains("ann@example.com", text);
             Assert.Contains("Leeds", text);
