@@ -112,7 +112,7 @@ namespace PstMailboxConverter.Tests
                 Application.Run(form);
 
             Assert.True(form.IsDisposed);
-            Assert.True(Field<Thread>(form, "TH").Join(30000));
+            PumpUntil(() => !Field<Thread>(form, "TH").IsAlive);
             Assert.Equal(2, messages.Count(x => x.StartsWith("Are you sure that you want to stop")));
             Assert.InRange(Written(output), 0, 2);
         }
