@@ -232,8 +232,9 @@ namespace PstMailboxConverter
             // The log name ends in two GUID hex characters, for example "LogFile_a7.txt".
             logFile = OutputLocationLogs + "\\LogFile_" + Guid.NewGuid().ToString().Substring(0, 2) + ".txt";
             // Collapses the doubled separator produced when the chosen path already ends in a
-            // backslash, such as a drive root "C:\".
-            logFile = logFile.Replace(@"\\", @"\");
+            // backslash, such as a drive root "C:\". The first character is kept as it is, so a
+            // network share path keeps its leading "\\".
+            logFile = logFile.Substring(0, 1) + logFile.Substring(1).Replace(@"\\", @"\");
             try
             {
                 File.AppendAllText(logFile, "Start Logs...");
@@ -264,17 +265,18 @@ namespace PstMailboxConverter
 
                     // The output file is created before the source is opened. If opening fails, an
                     // empty output file is left behind.
-                    newpst = PersonalStorage.Create(destinationFilename, FileFormatVersion.Unicode);
                     try
                     {
+                        newpst = PersonalStorage.Create(destinationFilename, FileFormatVersion.Unicode);
                         pst = PersonalStorage.FromFile(myFileName);
                     }
                     catch (Exception exseccess)
                     {
                         MessageBox.Show(exseccess.ToString());
-                        // Returning here leaves Save altogether. Later files are not processed,
-                        // the controls are not re-enabled and the end-of-log line is not written.
-                        return;
+                        // The output file is closed and the run goes on with the next file.
+                        if (newpst != null)
+                            newpst.Dispose();
+                        continue;
                     }
                     TopFolder1 = pst.RootFolder.RetrieveFullPath();
                     // The file name is matched ignoring case, so selections still apply if the
@@ -309,14 +311,18 @@ namespace PstMailboxConverter
             catch { }
 
 
-            // -2 reports the end of the run and shows the demo notice when it applies. 1 follows
-            // it, and each of them opens the output folder.
+            // -2 reports the end of the run, shows the demo notice when it applies and opens the
+            // output folder.
             ShowMessage(-2, "");
             ShowMessage(333, "enabled");
-            ShowMessage(1, "");
 
-            // This write is outside any try. A failure here would be thrown on the worker thread.
-            File.AppendAllText(logFile, Environment.NewLine + "...End Logs");
+            try
+            {
+                File.AppendAllText(logFile, Environment.NewLine + "...End Logs");
+            }
+            catch
+            {
+            }
         }
 
         private void ShowMessage(int counter, string DFolder)
@@ -384,8 +390,15 @@ namespace PstMailboxConverter
         {
             try
             {
-                // pst is the source file currently open on the worker thread, and it is released
-                // when the form closes.
+                // pst is the source file currently open on the worker thread. A running or paused
+                // worker is stopped first, so it no longer reads pst when it is released as the
+                // form closes.
+                if (TH != null && TH.IsAlive)
+                {
+                    if ((TH.ThreadState & System.Threading.ThreadState.Suspended) != 0)
+                        TH.Resume();
+                    TH.Abort();
+                }
                 if (pst != null)
                     pst.Dispose();
             }
@@ -813,14 +826,14 @@ namespace PstMailboxConverter
                                         try
                                         {
                                             MessageInfoCollection = From_Folder.GetContents(skip, 100);
-                                            // skip advances only when GetContents returns. If it
-                                            // throws, the foreach below runs over the collection
-                                            // left from an earlier read.
                                             skip = skip + 100;
                                         }
                                         catch (Exception exx)
                                         {
-
+                                            // A page that cannot be read is passed over, and the
+                                            // next page is read.
+                                            skip = skip + 100;
+                                            continue;
                                         }
 
                                         foreach (Aspose.Email.Storage.Pst.MessageInfo minfo in MessageInfoCollection)

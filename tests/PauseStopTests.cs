@@ -116,5 +116,25 @@ namespace PstMailboxConverter.Tests
             Assert.Equal(2, messages.Count(x => x.StartsWith("Are you sure that you want to stop")));
             Assert.InRange(Written(output), 0, 2);
         }
+
+        [Theory]
+        [InlineData("all", "pst")]
+        public void ClosingThePausedFormEndsItsRun(string outType, string outFileType)
+        {
+            string output = NewFolder();
+            using (Form form = Start(outType, outFileType))
+            {
+                ClickAtCount(form, "btnPause", 1);
+                form.Show();
+                SetOutput(form, output);
+                Field<Button>(form, "btnConvert").PerformClick();
+                Thread worker = Field<Thread>(form, "TH");
+                PumpUntil(() => (worker.ThreadState & ThreadState.Suspended) != 0);
+
+                form.Close();
+                PumpUntil(() => !worker.IsAlive);
+            }
+            Assert.InRange(Written(output), 0, 1);
+        }
     }
 }

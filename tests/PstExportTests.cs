@@ -130,14 +130,22 @@ namespace PstMailboxConverter.Tests
         }
 
         [Fact]
-        public void FileThatIsNotAMailboxShowsItsError()
+        public void FileThatIsNotAMailboxShowsItsErrorAndTheNextFileIsCopied()
         {
-            string broken = Path.Combine(NewFolder(), "mail.pst");
+            string broken = Path.Combine(NewFolder(), "notes.pst");
             File.WriteAllText(broken, "<notes />");
+            string output = NewFolder();
+            List<string> messages;
+            using (Form form = Program.CreateForm(new[] { "all", "pst", broken, Mailbox() }))
+            {
+                messages = Convert(form, output);
+                Assert.Equal("All files processed", Field<TextBox>(form, "txtFolder").Text);
+                Assert.True(Field<Button>(form, "btnConvert").Enabled);
+            }
 
-            List<string> messages = Run(NewFolder(), broken, true);
-
-            Assert.Contains("is not a mailbox", messages.Single());
+            Assert.Contains("is not a mailbox", messages[0]);
+            Assert.Equal(Program.MESS, messages[1]);
+            Assert.Contains("\\Root\\Root\\Sent Items", Copy(output));
         }
     }
 }
