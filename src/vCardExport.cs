@@ -62,6 +62,7 @@ namespace PstMailboxConverter
         int incrx = 0;
         string SpecialFolder = System.IO.Path.GetTempPath();
         StringBuilder sbSingleVCard = new StringBuilder();
+        string singleVCFName = string.Empty;
         int incrDemo = 0;
         string OutputLocationLogs = string.Empty;
         PersonalStorage pst = null;
@@ -615,10 +616,11 @@ namespace PstMailboxConverter
 
                     // Output folders mirror the mailbox. With output "D:\Out", file "my.pst" and
                     // folder path "\Contacts\Work" below the root, this gives
-                    // "D:\Out\mypst\Contacts\Work". The dot is removed by GetSafeFilename, and the
-                    // doubled backslash is then collapsed.
+                    // "D:\Out\mypst\Contacts\Work". The dot is removed by GetSafeFilename, and a
+                    // doubled backslash after the first character is then collapsed, so a network
+                    // share path keeps its leading "\\".
                     FolderName = OutputLocation + "\\" + FileN + "\\" + GetSafeFilenameForFolder(fName);
-                    FolderName = FolderName.Replace("\\\\", "\\");
+                    FolderName = FolderName.Substring(0, 1) + FolderName.Substring(1).Replace("\\\\", "\\");
 
                     int cCount = folderINFO.ContentCount;
 
@@ -752,10 +754,10 @@ namespace PstMailboxConverter
 
                                     string fullVcf = replaceInFile(tDir, tFile);
                                     // This repeats the test of the enclosing if, so the write
-                                    // always happens on this path. The temp file here is not
-                                    // deleted.
+                                    // always happens on this path. The temp file is deleted after.
                                     if (Program.vcfVersion == "3.0" || Program.vcfVersion == "4.0")
                                         File.WriteAllText(tFileName, fullVcf);
+                                    try { File.Delete(tFile); } catch { }
                                 }
                                 else
                                     c.Save(tFileName, ContactSaveFormat.VCard);
@@ -803,12 +805,12 @@ namespace PstMailboxConverter
                             {
                             }
                             // Each CSV value is trimmed, its commas and CR/LF characters are
-                            // removed, and it is wrapped in quotes followed by a comma, so a value
-                            // cannot spill into the next column or row. Calling Trim on a null
-                            // field throws inside the try, which leaves the variable at
-                            // string.Empty, so missing values are written as "".
+                            // removed, its quotes are doubled, and it is wrapped in quotes followed
+                            // by a comma, so a value cannot spill into the next column or row.
+                            // Calling Trim on a null field throws inside the try, which leaves the
+                            // variable at string.Empty, so missing values are written as "".
                             if (DisplayName != null && DisplayName != string.Empty)
-                                SBContact.Append("\"" + DisplayName.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + DisplayName.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -821,7 +823,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (GivenName != null && GivenName != string.Empty)
-                                SBContact.Append("\"" + GivenName.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + GivenName.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -834,7 +836,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (MiddleName != null && MiddleName != string.Empty)
-                                SBContact.Append("\"" + MiddleName.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + MiddleName.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -847,7 +849,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (Nickname != null && Nickname != string.Empty)
-                                SBContact.Append("\"" + Nickname.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + Nickname.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -860,7 +862,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (Surname != null && Surname != string.Empty)
-                                SBContact.Append("\"" + Surname.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + Surname.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -873,7 +875,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (BusinessHomePage != null && BusinessHomePage != string.Empty)
-                                SBContact.Append("\"" + BusinessHomePage.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + BusinessHomePage.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -886,7 +888,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (HomeAddressaddress != null && HomeAddressaddress != string.Empty)
-                                SBContact.Append("\"" + HomeAddressaddress.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + HomeAddressaddress.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -899,7 +901,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (HomeAddresscity != null && HomeAddresscity != string.Empty)
-                                SBContact.Append("\"" + HomeAddresscity.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + HomeAddresscity.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -912,7 +914,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (HomeAddressstate != null && HomeAddressstate != string.Empty)
-                                SBContact.Append("\"" + HomeAddressstate.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + HomeAddressstate.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -925,7 +927,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (HomeAddresscountry != null && HomeAddresscountry != string.Empty)
-                                SBContact.Append("\"" + HomeAddresscountry.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + HomeAddresscountry.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -938,7 +940,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (HomeAddressstreet != null && HomeAddressstreet != string.Empty)
-                                SBContact.Append("\"" + HomeAddressstreet.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + HomeAddressstreet.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -951,7 +953,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (HomeAddresspostOfficeBox != null && HomeAddresspostOfficeBox != string.Empty)
-                                SBContact.Append("\"" + HomeAddresspostOfficeBox.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + HomeAddresspostOfficeBox.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -964,7 +966,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (HomeAddresspostalCode != null && HomeAddresspostalCode != string.Empty)
-                                SBContact.Append("\"" + HomeAddresspostalCode.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + HomeAddresspostalCode.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -977,7 +979,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (HomeAddresscountryCode != null && HomeAddresscountryCode != string.Empty)
-                                SBContact.Append("\"" + HomeAddresscountryCode.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + HomeAddresscountryCode.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -990,7 +992,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (WorkAddressaddress != null && WorkAddressaddress != string.Empty)
-                                SBContact.Append("\"" + WorkAddressaddress.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + WorkAddressaddress.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1003,7 +1005,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (WorkAddresscity != null && WorkAddresscity != string.Empty)
-                                SBContact.Append("\"" + WorkAddresscity.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + WorkAddresscity.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1016,7 +1018,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (WorkAddressstate != null && WorkAddressstate != string.Empty)
-                                SBContact.Append("\"" + WorkAddressstate.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + WorkAddressstate.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1030,7 +1032,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (WorkAddresscountry != null && WorkAddresscountry != string.Empty)
-                                SBContact.Append("\"" + WorkAddresscountry.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + WorkAddresscountry.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1043,7 +1045,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (WorkAddressstreet != null && WorkAddressstreet != string.Empty)
-                                SBContact.Append("\"" + WorkAddressstreet.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + WorkAddressstreet.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1056,7 +1058,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (WorkAddresspostOfficeBox != null && WorkAddresspostOfficeBox != string.Empty)
-                                SBContact.Append("\"" + WorkAddresspostOfficeBox.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + WorkAddresspostOfficeBox.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1069,7 +1071,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (WorkAddresspostalCode != null && WorkAddresspostalCode != string.Empty)
-                                SBContact.Append("\"" + WorkAddresspostalCode.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + WorkAddresspostalCode.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1082,7 +1084,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (WorkAddresscountryCode != null && WorkAddresscountryCode != string.Empty)
-                                SBContact.Append("\"" + WorkAddresscountryCode.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + WorkAddresscountryCode.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1097,7 +1099,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (company != null && company != string.Empty)
-                                SBContact.Append("\"" + company.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + company.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1110,7 +1112,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (departmentName != null && departmentName != string.Empty)
-                                SBContact.Append("\"" + departmentName.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + departmentName.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1123,7 +1125,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (title != null && title != string.Empty)
-                                SBContact.Append("\"" + title.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + title.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1136,7 +1138,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (businessTelephoneNumber != null && businessTelephoneNumber != string.Empty)
-                                SBContact.Append("\"" + businessTelephoneNumber.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + businessTelephoneNumber.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1149,7 +1151,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (defaultTelephoneNumber != null && defaultTelephoneNumber != string.Empty)
-                                SBContact.Append("\"" + defaultTelephoneNumber.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + defaultTelephoneNumber.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1162,7 +1164,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (primaryTelephoneNumber != null && primaryTelephoneNumber != string.Empty)
-                                SBContact.Append("\"" + primaryTelephoneNumber.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + primaryTelephoneNumber.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1175,7 +1177,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (faxNumber != null && faxNumber != string.Empty)
-                                SBContact.Append("\"" + faxNumber.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + faxNumber.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1188,7 +1190,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (defaultEmailAddress != null && defaultEmailAddress != string.Empty)
-                                SBContact.Append("\"" + defaultEmailAddress.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + defaultEmailAddress.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1201,7 +1203,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (Email1 != null && Email1 != string.Empty)
-                                SBContact.Append("\"" + Email1.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + Email1.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1214,7 +1216,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (Email2 != null && Email2 != string.Empty)
-                                SBContact.Append("\"" + Email2.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + Email2.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1227,7 +1229,7 @@ namespace PstMailboxConverter
                             {
                             }
                             if (Email3Address != null && Email3Address != string.Empty)
-                                SBContact.Append("\"" + Email3Address.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\",");
+                                SBContact.Append("\"" + Email3Address.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\",");
                             else
                                 SBContact.Append("\"\",");
 
@@ -1243,7 +1245,7 @@ namespace PstMailboxConverter
                             // comma. Notes that contain "generator" in any case are written as an
                             // empty field.
                             if (personalInfoNotes != null && personalInfoNotes != string.Empty && !personalInfoNotes.ToLower().Contains("generator"))
-                                SBContact.Append("\"" + personalInfoNotes.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim() + "\"\r\n");
+                                SBContact.Append("\"" + personalInfoNotes.Trim().Replace(Environment.NewLine, string.Empty).Replace(",", string.Empty).Trim().Replace("\r\n", string.Empty).Trim().Replace("\r", string.Empty).Trim().Replace("\n", string.Empty).Trim().Replace("\"", "\"\"") + "\"\r\n");
                             else
                                 SBContact.Append("\"\"\r\n");
 
@@ -1285,10 +1287,11 @@ namespace PstMailboxConverter
                     {
                         if (sbSingleVCard.Length > 0)
                         {
-                            // The combined file takes three hex characters of a fresh GUID, for
-                            // example "single_VCF_3fa.vcf". This block runs at the end of each
-                            // call for a folder, whenever the buffer holds any text.
-                            string exportsingleVCardFile = OutputLocation + "\\single_VCF_" + Guid.NewGuid().ToString().Substring(0, 3) + ".vcf";
+                            // The combined file takes three hex characters of a GUID picked once for
+                            // each mailbox file in Save, for example "single_VCF_3fa.vcf". This
+                            // block runs at the end of each call for a folder, whenever the buffer
+                            // holds any text, and rewrites that file with every card so far.
+                            string exportsingleVCardFile = OutputLocation + "\\single_VCF_" + singleVCFName + ".vcf";
                             File.WriteAllText(exportsingleVCardFile, sbSingleVCard.ToString());
                         }
                     }
@@ -1433,7 +1436,7 @@ namespace PstMailboxConverter
 
                     //logFile
                     logFile = OutputLocationLogs + "\\LogFile" + Guid.NewGuid().ToString().Substring(0, 3) + ".txt";
-                    logFile = logFile.Replace("\\\\", "\\");
+                    logFile = logFile.Substring(0, 1) + logFile.Substring(1).Replace("\\\\", "\\");
 
                     try
                     {
@@ -1552,12 +1555,14 @@ namespace PstMailboxConverter
 
                             try
                             {
-                                // An open failure is swallowed here. The next line then throws on
-                                // a null pst, and the outer catch logs it and ends the run.
                                 pst = PersonalStorage.FromFile(myFileName);
                             }
-                            catch
+                            catch (Exception err)
                             {
+                                // An open failure is logged, and the run goes on with the next
+                                // file.
+                                try { File.AppendAllText(logFile, err.ToString()); } catch { }
+                                continue;
                             }
 
                             // The root path is stored so that Extract_Contacts can strip it from
@@ -1578,9 +1583,12 @@ namespace PstMailboxConverter
                                     exportType = "contacts";
 
                                     // A fresh buffer for each mailbox file means each CSV holds
-                                    // only that file's contacts.
+                                    // only that file's contacts. The same goes for the single
+                                    // vCard file, which also gets its own name.
                                     SBContact = new StringBuilder();
                                     SBContact.Clear();
+                                    sbSingleVCard.Clear();
+                                    singleVCFName = Guid.NewGuid().ToString().Substring(0, 3);
 
                                     Program.PSTRootFolder = pst.RootFolder.DisplayName;
                                     CrawlFolders(pst.RootFolder.GetSubFolders(), selectedFolders, myFileName, pst, exportType, toPst);
@@ -1638,8 +1646,8 @@ namespace PstMailboxConverter
                 {
                     try
                     {
-                        pst.Dispose();
                         File.AppendAllText(logFile, err.ToString());
+                        pst.Dispose();
                     }
                     catch
                     {
@@ -1684,7 +1692,7 @@ namespace PstMailboxConverter
                     string FileN = GetSafeFilename(Path.GetFileName(myFileName));
 
                     string FolderName = OutputLocation + "\\" + FileN;
-                    FolderName = FolderName.Replace("\\\\", "\\");
+                    FolderName = FolderName.Substring(0, 1) + FolderName.Substring(1).Replace("\\\\", "\\");
 
                     if (!Directory.Exists(FolderName))
                         Directory.CreateDirectory(FolderName);
@@ -1872,7 +1880,14 @@ namespace PstMailboxConverter
             try
             {
                 // Releases the mailbox file the worker may still hold open, so it is not locked
-                // after the form closes.
+                // after the form closes. A running or paused worker is stopped first, so it no
+                // longer reads the file when it is released.
+                if (TH != null && TH.IsAlive)
+                {
+                    if ((TH.ThreadState & ThreadState.Suspended) != 0)
+                        TH.Resume();
+                    TH.Abort();
+                }
                 if (pst != null)
                     pst.Dispose();
 

@@ -118,6 +118,7 @@ namespace PstMailboxConverter.Tests
         }
 
         [Theory]
+        [InlineData("contacts", "vcf")]
         [InlineData("all", "pst")]
         public void ClosingThePausedFormEndsItsRun(string outType, string outFileType)
         {

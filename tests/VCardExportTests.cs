@@ -57,19 +57,30 @@ namespace PstMailboxConverter.Tests
         }
 
         [Fact]
-        public void ContactsBecomeOneSingleVCardFile()
+        public void ContactsBecomeOneSingleVCardFileAMailbox()
         {
             string output = NewFolder();
+            string first = WriteMailbox(NewFolder(), "mail.pst", Folder("Contacts", "IPF.Contact", Ann, Team), Folder("Friends", "IPF.Contact", Bob));
+            using (Form form = Program.CreateForm(new[] { "contacts", "vcf", first, Contacts(Message("IPM.Contact", "DisplayName", "Cy Ray")) }))
+            {
+                Field<RadioButton>(form, "rdSingle").Checked = true;
+                Convert(form, output);
+            }
 
-            Run("vcf", output, Contacts(Ann, Team, Bob), "rdSingle");
+            Assert.All(Files(output, "*.vcf"), x => Assert.Matches("^single_VCF_[0-9a-f]{3}\\.vcf$", x));
+            string[] texts = Files(output, "*.vcf").Select(x => File.ReadAllText(Path.Combine(output, x))).OrderBy(x => x.Length).ToArray();
+            Assert.Equal(2, texts.Length);
+            Assert.Equal(1, Count(texts[0], "BEGIN:VCARD"));
+            Assert.Contains("FN:Cy Ray", texts[0]);
+            Assert.Equal(2, Count(texts[1], "BEGIN:VCARD"));
+            Assert.Equal(1, Count(texts[1], "FN:Ann Lee"));
+            Assert.Equal(1, Count(texts[1], "FN:Bob Stone"));
+            Assert.Equal(2, Count(texts[1], "VERSION:3.0"));
+        }
 
-            string single = Files(output, "*.vcf").Single();
-            Assert.Matches("^single_VCF_[0-9a-f]{3}\\.vcf$", single);
-            string text = File.ReadAllText(Path.Combine(output, single));
-            Assert.Equal(2, text.Split(new[] { "BEGIN:VCARD" }, System.StringSplitOptions.None).Length - 1);
-            Assert.Equal(1, text.Split(new[] { "FN:Ann Lee" }, System.StringSplitOptions.None).Length - 1);
-            Assert.Equal(1, text.Split(new[] { "FN:Bob Stone" }, System.StringSplitOptions.None).Length - 1);
-            Assert.Equal(2, text.Split(new[] { "VERSION:3.0" }, System.StringSplitOptions.None).Length - 1);
+        static int Count(string text, string part)
+        {
+            return text.Split(new[] { part }, System.StringSplitOptions.None).Length - 1;
         }
 
         [Fact]
@@ -91,18 +102,19 @@ namespace PstMailboxConverter.Tests
         {
             string output = NewFolder();
 
-            Run("csv", output, Contacts(Ann, Team, Bob));
+            Run("csv", output, Contacts(Ann, Team, Bob, Message("IPM.Contact", "DisplayName", "Cy \"Sandy\" Ray")));
 
             string csv = Files(output, "*.csv").Single();
             Assert.Matches("^mailpst/Contacts[0-9a-f]{2}\\.csv$", csv);
             string[] rows = File.ReadAllText(Path.Combine(output, csv)).Split(new[] { "\r\n" }, System.StringSplitOptions.RemoveEmptyEntries);
-            Assert.Equal(3, rows.Length);
+            Assert.Equal(4, rows.Length);
             Assert.All(rows, x => Assert.Equal(34, x.Split(new[] { "\",\"" }, System.StringSplitOptions.None).Length));
             Assert.StartsWith("\"Display Name\",\"First Name\",", rows[0]);
             Assert.StartsWith("\"Ann Lee\",\"Ann\",\"\",\"\",\"Lee\",", rows[1]);
             Assert.Contains("\"Acme Ltd\"", rows[1]);
             Assert.EndsWith("\"First linesecond line\"", rows[1]);
             Assert.StartsWith("\"Bob Stone\",", rows[2]);
+            Assert.StartsWith("\"Cy \"\"Sandy\"\" Ray\",\"\",", rows[3]);
         }
 
         [Fact]
@@ -159,19 +171,22 @@ namespace PstMailboxConverter.Tests
         }
 
         [Fact]
-        public void FileThatIsNotAMailboxGivesNoOutput()
+        public void MailboxThatDoesNotOpenIsLoggedAndTheNextIsExported()
         {
             string broken = Path.Combine(NewFolder(), "broken.pst");
             File.WriteAllText(broken, "not a mailbox");
+            string spoiled = WriteMailbox(NewFolder(), "spoiled.pst", Folder("Contacts", "IPF.Contact", Bob));
             string output = NewFolder();
 
-            using (Form form = Program.CreateForm(new[] { "contacts", "vcf", broken, Contacts(Ann) }))
+            using (Form form = Program.CreateForm(new[] { "contacts", "vcf", broken, spoiled, Contacts(Ann) }))
             {
+                File.WriteAllText(spoiled, "not a mailbox");
                 Convert(form, output);
                 Assert.True(Field<Button>(form, "btnConvert").Enabled);
             }
 
             Assert.Equal(new[] { "mailpst/Contacts/Ann Lee_1.vcf" }, Files(output, "*.vcf"));
+            Assert.Contains("XmlException", File.ReadAllText(Directory.GetFiles(output, "LogFile*.txt").Single()));
         }
     }
 }
