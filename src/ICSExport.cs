@@ -1222,7 +1222,9 @@ namespace PstMailboxConverter
                 string fName = GetSafeFilenameForFolder(folderName);
 
                 string Location = OutputLocation + "\\" + origName + "\\" + fName;
-                Location = Location.Replace("\\\\", "\\");
+                // A doubled backslash after the first character is collapsed, so a network share
+                // path keeps its leading "\\".
+                Location = Location.Substring(0, 1) + Location.Substring(1).Replace("\\\\", "\\");
                 int contentCount = folderINFO.ContentCount;
                 // An empty calendar folder gets a directory only when Program.ignoreEmpty is
                 // false.
@@ -1508,7 +1510,7 @@ namespace PstMailboxConverter
                 // for example "LogFile3f9.txt". With only 4096 possible names, a later run can
                 // append to an earlier log.
                 logFile = OutputLocationLogs + "\\LogFile" + Guid.NewGuid().ToString().Substring(0, 3) + ".txt";
-                logFile = logFile.Replace("\\\\", "\\");
+                logFile = logFile.Substring(0, 1) + logFile.Substring(1).Replace("\\\\", "\\");
                 try { File.AppendAllText(logFile, "Start Logs"); }
                 catch { }
 
@@ -1534,11 +1536,13 @@ namespace PstMailboxConverter
                     {
                         pst = Aspose.Email.Storage.Pst.PersonalStorage.FromFile(myFileName);
                     }
-                    catch
-                    { }
+                    catch (Exception ex)
+                    {
+                        // An open failure is logged, and the run goes on with the next file.
+                        try { File.AppendAllText(logFile, ex.ToString()); } catch { }
+                        continue;
+                    }
 
-                    // If opening failed, pst is still the previous file or null. This line then
-                    // throws, and the outer catch ends the whole run.
                     TopFolder1 = pst.RootFolder.RetrieveFullPath();
 
                     if (Program.outFileType == Program.outFileTypeEnum.msg.ToString() || Program.outFileType == Program.outFileTypeEnum.ics.ToString())
@@ -1585,8 +1589,8 @@ namespace PstMailboxConverter
             {
                 try
                 {
-                    pst.Dispose();
                     File.AppendAllText(logFile, ex.ToString());
+                    pst.Dispose();
                 }
                 catch { }
             }
@@ -1789,7 +1793,14 @@ namespace PstMailboxConverter
         {
             try
             {
-                // Releases the file handle when the form closes.
+                // Releases the file handle when the form closes. A running or paused worker is
+                // stopped first, so it no longer reads the file when it is released.
+                if (TH != null && TH.IsAlive)
+                {
+                    if ((TH.ThreadState & System.Threading.ThreadState.Suspended) != 0)
+                        TH.Resume();
+                    TH.Abort();
+                }
                 if (pst != null)
                     pst.Dispose();
             }

@@ -137,17 +137,23 @@ namespace PstMailboxConverter.Tests
         }
 
         [Fact]
-        public void FileThatIsNotAMailboxGivesNoOutput()
+        public void MailboxThatDoesNotOpenIsLoggedAndTheNextIsExported()
         {
             string dir = NewFolder();
             string mailbox = WriteMailbox(dir, "mail.pst", Folder("Calendar", "IPF.Appointment", Appointment("A")));
+            string spoiled = WriteMailbox(dir, "spoiled.pst", Folder("Calendar", "IPF.Appointment", Appointment("B")));
             string broken = Path.Combine(dir, "broken.pst");
             File.WriteAllText(broken, "not a mailbox");
             string output = NewFolder();
 
-            Run("ics", output, broken, mailbox);
+            using (Form form = Program.CreateForm(new[] { "calendars", "ics", broken, spoiled, mailbox }))
+            {
+                File.WriteAllText(spoiled, "not a mailbox");
+                Convert(form, output);
+            }
 
             Assert.Equal(new[] { "mailpst/Calendar/A_1.ics" }, Files(output, "*.ics"));
+            Assert.Contains("XmlException", File.ReadAllText(Directory.GetFiles(output, "LogFile*.txt").Single()));
         }
     }
 }

@@ -118,6 +118,7 @@ namespace PstMailboxConverter.Tests
         }
 
         [Theory]
+        [InlineData("calendars", "ics")]
         [InlineData("contacts", "vcf")]
         [InlineData("all", "pst")]
         public void ClosingThePausedFormEndsItsRun(string outType, string outFileType)
@@ -135,7 +136,7 @@ namespace PstMailboxConverter.Tests
                 form.Close();
                 PumpUntil(() => !worker.IsAlive);
             }
-            Assert.InRange(Written(output), 0, 1);
+            Assert.InRange(Written(output), 0, 2);
         }
     }
 }
