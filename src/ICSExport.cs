@@ -494,7 +494,6 @@ namespace PstMailboxConverter
                 string Location = string.Empty;
                 if (!isCSV)
                 {
-                    string pstName = OutputLocation;
                     string displayNames = string.Empty;
                     try
                     {
@@ -549,7 +548,7 @@ namespace PstMailboxConverter
 
                         if (Program.outFileType == Program.outFileTypeEnum.vcf.ToString()) //VCF
                         {
-                            if (mContact.NameInfo.DisplayName == null || mContact.NameInfo.DisplayName.ToString().Trim() == string.Empty)
+                            if (mContact.NameInfo.DisplayName == null || mContact.NameInfo.DisplayName.Trim() == string.Empty)
                             {
                                 // A contact with no display name is saved as just the running
                                 // number, such as "7.vcf". One named "Ann Lee" is saved as "Ann
@@ -564,7 +563,7 @@ namespace PstMailboxConverter
                         }
                         else if (Program.outFileType == Program.outFileTypeEnum.msg.ToString()) //MSG
                         {
-                            if (mContact.NameInfo.DisplayName == null || mContact.NameInfo.DisplayName.ToString().Trim() == string.Empty)
+                            if (mContact.NameInfo.DisplayName == null || mContact.NameInfo.DisplayName.Trim() == string.Empty)
                             {
                                 VCardName = Location + "\\" + (incr + 1).ToString() + ".msg";
                             }
@@ -1285,7 +1284,7 @@ namespace PstMailboxConverter
                         }
                         // The increment happens before the callback, so the UI shows the count
                         // including this item.
-                        ExportCalDelegate_1(++incr);
+                        ExportCalendar(++incr);
 
                         // Counts only saved items, since a failure jumps to the catch before this
                         // line.
@@ -1311,13 +1310,13 @@ namespace PstMailboxConverter
         /// Marshals calendar progress to the UI thread. It uses the same codes as ExportCard: -1
         /// for start, -2 for finished, otherwise the count.
         /// </summary>
-        private void ExportCalDelegate_1(int Count)
+        private void ExportCalendar(int Count)
         {
             try
             {
                 if (txtFolder.InvokeRequired)
                 {
-                    ExportCalDelegate deleg = new ExportCalDelegate(this.ExportCalDelegate_1);
+                    ExportCalDelegate deleg = new ExportCalDelegate(this.ExportCalendar);
                     this.Invoke(deleg, new object[] { Count });
                 }
                 else
@@ -1549,10 +1548,9 @@ namespace PstMailboxConverter
                     {
                         try
                         {
-                            string exportType = Program.outFileType;
                             // The export type is always "calendars", whatever outFileType holds,
                             // so only Extract_Calendar is reached from here.
-                            exportType = "calendars";
+                            string exportType = "calendars";
                             SBContact = new StringBuilder();
                             SBContact.Clear();
                             Program.PSTRootFolder = pst.RootFolder.DisplayName;
