@@ -64,12 +64,12 @@ namespace PstMailboxConverter
 
         private void btnAttachments_Click(object sender, EventArgs e)
         {
-            MessageBox.Show(PstMailboxConverter.Program.BusinessLicence);
+            MessageBox.Show(Program.BusinessLicence);
         }
 
         private void btnEmails_Click(object sender, EventArgs e)
         {
-            MessageBox.Show(PstMailboxConverter.Program.Enterprise);
+            MessageBox.Show(Program.Enterprise);
         }
 
         int temp_incr = 0;
@@ -142,7 +142,7 @@ namespace PstMailboxConverter
                 // Invoke. Each item blocks until the UI thread has applied the text.
                 if (txtFolder.InvokeRequired)
                 {
-                    PstExport._ShowFolder d = new _ShowFolder(ShowFolder);
+                    _ShowFolder d = new _ShowFolder(ShowFolder);
                     this.Invoke(d, new object[] { Mess });
                 }
                 else
@@ -612,8 +612,8 @@ namespace PstMailboxConverter
                                         }
                                         try
                                         {
-                                            MapiTask mapitask = (MapiTask)Frompst.ExtractMessage(minfo).ToMapiMessageItem();
-                                            TopFolder.AddMapiMessageItem(mapitask);
+                                            MapiTask mapiTask = (MapiTask)Frompst.ExtractMessage(minfo).ToMapiMessageItem();
+                                            TopFolder.AddMapiMessageItem(mapiTask);
                                             this.totalMessages++;
                                             ShowFolder("Total messages processed:- " + totalMessages.ToString() + " [" + From_Folder.DisplayName + "]");
                                         }
@@ -652,8 +652,8 @@ namespace PstMailboxConverter
 
                                         try
                                         {
-                                            MapiNote mapitask = (MapiNote)Frompst.ExtractMessage(minfo).ToMapiMessageItem();
-                                            TopFolder.AddMapiMessageItem(mapitask);
+                                            MapiNote mapiNote = (MapiNote)Frompst.ExtractMessage(minfo).ToMapiMessageItem();
+                                            TopFolder.AddMapiMessageItem(mapiNote);
                                             this.totalMessages++;
                                             ShowFolder("Total messages processed:- " + totalMessages.ToString() + " [" + From_Folder.DisplayName + "]");
                                         }
@@ -691,8 +691,8 @@ namespace PstMailboxConverter
 
                                         try
                                         {
-                                            MapiJournal mapitask = (MapiJournal)Frompst.ExtractMessage(minfo).ToMapiMessageItem();
-                                            TopFolder.AddMapiMessageItem(mapitask);
+                                            MapiJournal mapiJournal = (MapiJournal)Frompst.ExtractMessage(minfo).ToMapiMessageItem();
+                                            TopFolder.AddMapiMessageItem(mapiJournal);
                                             this.totalMessages++;
                                             ShowFolder("Total messages processed:- " + totalMessages.ToString() + " [" + From_Folder.DisplayName + "]");
                                         }
@@ -736,8 +736,8 @@ namespace PstMailboxConverter
                                             if (minfo.MessageClass != "IPM.Contact")
                                                 continue;
 
-                                            MapiContact mapitask = (MapiContact)Frompst.ExtractMessage(minfo).ToMapiMessageItem();
-                                            TopFolder.AddMapiMessageItem(mapitask);
+                                            MapiContact mapiContact = (MapiContact)Frompst.ExtractMessage(minfo).ToMapiMessageItem();
+                                            TopFolder.AddMapiMessageItem(mapiContact);
                                             this.totalMessages++;
                                             ShowFolder("Total messages processed:- " + totalMessages.ToString() + " [" + From_Folder.DisplayName + "]");
                                         }
@@ -773,8 +773,8 @@ namespace PstMailboxConverter
 
                                         try
                                         {
-                                            MapiCalendar mapitask = (MapiCalendar)Frompst.ExtractMessage(minfo).ToMapiMessageItem();
-                                            TopFolder.AddMapiMessageItem(mapitask);
+                                            MapiCalendar mapiCalendar = (MapiCalendar)Frompst.ExtractMessage(minfo).ToMapiMessageItem();
+                                            TopFolder.AddMapiMessageItem(mapiCalendar);
                                             this.totalMessages++;
                                             ShowFolder("Total messages processed:- " + totalMessages.ToString() + " [" + From_Folder.DisplayName + "]");
                                         }
