@@ -551,8 +551,6 @@ namespace PstMailboxConverter
         {
             string[] ftext = System.IO.File.ReadAllLines(tFile);
 
-            string[] allLines = System.IO.File.ReadAllLines(tFile);
-
             StringBuilder SBNew = new StringBuilder();
 
             foreach (string ft in ftext)
@@ -594,8 +592,6 @@ namespace PstMailboxConverter
                 // one table per mailbox file into that file's directory.
                 if (isCSV == false)
                 {
-                    string NomalFileName = OutputLocation;
-
                     string f_name = string.Empty;
                     try
                     {
@@ -737,7 +733,7 @@ namespace PstMailboxConverter
                                 // Smith" as the fourth contact gives "John Smith_4.vcf", and a
                                 // nameless fourth contact gives "4.vcf". The suffix keeps two
                                 // contacts with the same name from overwriting each other.
-                                if (s1.ToString().Trim() == string.Empty)
+                                if (s1.Trim() == string.Empty)
                                     tFileName = FolderName + "\\" + (incr + 1).ToString() + ".vcf";
                                 else
                                     tFileName = FolderName + "\\" + GetSafeFilename(s1) + "_" + (incr + 1).ToString() + ".vcf";
@@ -779,7 +775,7 @@ namespace PstMailboxConverter
 
                             // MSG names follow the same numbering as the vCards, with the display
                             // name only. A null or blank display name gives "<n>.msg".
-                            if (c.NameInfo.DisplayName == null || c.NameInfo.DisplayName.ToString().Trim() == string.Empty)
+                            if (c.NameInfo.DisplayName == null || c.NameInfo.DisplayName.Trim() == string.Empty)
                                 tFileName = FolderName + "\\" + (incr + 1).ToString() + ".msg";
                             else
                                 tFileName = FolderName + "\\" + GetSafeFilename(c.NameInfo.DisplayName) + "_" + (incr + 1).ToString() + ".msg";
