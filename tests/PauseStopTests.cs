@@ -48,6 +48,21 @@ namespace PstMailboxConverter.Tests
             };
         }
 
+        /// <summary>
+        /// Converts into output, clicks Pause when the first item is counted and returns the
+        /// worker once it is suspended.
+        /// </summary>
+        static Thread PauseAtFirstItem(Form form, string output)
+        {
+            ClickAtCount(form, "btnPause", 1);
+            form.Show();
+            SetOutput(form, output);
+            Field<Button>(form, "btnConvert").PerformClick();
+            Thread worker = Field<Thread>(form, "TH");
+            PumpUntil(() => (worker.ThreadState & ThreadState.Suspended) != 0);
+            return worker;
+        }
+
         [Theory]
         [InlineData("calendars", "ics")]
         [InlineData("contacts", "vcf")]
@@ -59,15 +74,10 @@ namespace PstMailboxConverter.Tests
             {
                 Button btnPause = Field<Button>(form, "btnPause");
                 Button btnResume = Field<Button>(form, "btnResume");
-                ClickAtCount(form, "btnPause", 1);
-                form.Show();
-                SetOutput(form, output);
                 List<string> messages = new List<string>();
                 using (System.Windows.Forms.Timer answer = AnswerMessageBoxes(messages, "OK"))
                 {
-                    Field<Button>(form, "btnConvert").PerformClick();
-                    Thread worker = Field<Thread>(form, "TH");
-                    PumpUntil(() => (worker.ThreadState & ThreadState.Suspended) != 0);
+                    Thread worker = PauseAtFirstItem(form, output);
 
                     int written = Written(output);
                     string status = Field<TextBox>(form, "txtFolder").Text;
@@ -126,12 +136,7 @@ namespace PstMailboxConverter.Tests
             string output = NewFolder();
             using (Form form = Start(outType, outFileType))
             {
-                ClickAtCount(form, "btnPause", 1);
-                form.Show();
-                SetOutput(form, output);
-                Field<Button>(form, "btnConvert").PerformClick();
-                Thread worker = Field<Thread>(form, "TH");
-                PumpUntil(() => (worker.ThreadState & ThreadState.Suspended) != 0);
+                Thread worker = PauseAtFirstItem(form, output);
 
                 form.Close();
                 PumpUntil(() => !worker.IsAlive);
